@@ -1,0 +1,7 @@
+using System.Html;
+using jQueryApi;
+
+namespace MinionsEdit.Classes
+{
+    public delegate jQueryObject DragHelperDelegate();
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Runtime.CompilerServices;
+using DomElement = Nsb.Classes.DomElement;
+using RegularExpression = System.RegularExpression;
+using Strings = Nsb.Classes.Strings;
+using ThemePages = ThemeChain.ThemePages;
+using Uri = Nsb.Classes.Uri;
+
+namespace Pages.Classes
+{
+    [IgnoreNamespace]
+    public class UriParse
+    {
+        static readonly RegularExpression ClassActionRx = (RegularExpression)Script.Literal("/method:\\s*([a-z\\d.]+)/i");
+        static readonly RegularExpression UnClassActionRx = (RegularExpression)Script.Literal("/javascript:\\s*Master.DoMethod\\(['\"](\\w+\\.[\\w\\d]+)['\"]\\)/");
+
+        [AlternateSignature]
+        extern static string Unanchor(string m);
+        static string Unanchor(string match, string m1, string m2)
+        {
+            string nm = m2.ReplaceRegex(
+                (RegularExpression)Script.Literal("/([\\s\\S]*?=[\\s\\S]*?$)|([^=]*$)/"),
+                (StringReplaceCallback)Script.Literal("function(x,x1,x2){return x1?'\"'+jQuery.trim(x1)+'\"':jQuery.trim(x2);}"));
+            m1 = UnClassAction(m1) ?? ThemePages.UnSmartUrl(m1);
+            return "(( " + nm + (!String.IsNullOrEmpty(m1) ? " = " + m1 : "") + " ))";
+        }
+        public static string ParseAnchorsToEdit(string ot)
+        {
+            ot = ot.ReplaceRegex(
+                (RegularExpression)Script.Literal("/<a\\s+.*?href=\"([^\"]*)\"[^>]*?>(.*?)<\\/a>/gi"),
+                new StringReplaceCallback(Unanchor));
+            return ot;
+        }
+        [AlternateSignature]
+        extern static string Anchor(string match);
+        static string Anchor(string match, string nm, string uri)
+        {
+            nm = nm.Trim().ReplaceRegex(((RegularExpression)Script.Literal("/^[\"']|[\"']$/g")), "");
+            string caction;
+            if ((caction = ClassAction(uri)) != null)
+            {
+                return String.Format(
+                    "<a class=\"UserLink\" href=\"javascript:Master.DoMethod('{1}');\">{0}</a>",
+                    nm, caction);
+            }
+            string url = ThemePages.SmartUrl(uri);
+            string href = HrefAttr(url);
+            if (ThemePages.IsCurateUrl(url))
+                return (string)Script.Literal("'<a class=\"UserLink\" href=\"'+({1})+'\">'+{0}+'</a>'", nm, href);
+            else
+                return (string)Script.Literal("'<a class=\"UserLink\" href=\"'+({1})+'\" target=\"_blank\">'+{0}+'</a>'", nm, href);
+        }
+        static string HrefAttr(string url)
+        {
+            string plain = url.ReplaceRegex((RegularExpression)Script.Literal("/[\\x00-\\x20]+/g"), "");
+            if (((RegularExpression)Script.Literal("/^javascript:/i")).Test(plain))
+                return "";
+            return url.ReplaceRegex((RegularExpression)Script.Literal("/&/g"), "&amp;")
+                .ReplaceRegex((RegularExpression)Script.Literal("/\"/g"), "&quot;")
+                .ReplaceRegex((RegularExpression)Script.Literal("/</g"), "&lt;")
+                .ReplaceRegex((RegularExpression)Script.Literal("/>/g"), "&gt;");
+        }
+        static string ClassAction(string uri)
+        {
+            ClassActionRx.LastIndex = 0;
+            string[] match = ClassActionRx.Exec(uri);
+            if (match != null)
+                return match[1].Trim();
+            return null;
+        }
+        static string UnClassAction(string uri)
+        {
+            UnClassActionRx.LastIndex = 0;
+            string[] match = UnClassActionRx.Exec(uri);
+            if (match != null)
+                return String.Format("method:{0}", match[1].Trim());
+            return null;
+        }
+        public static string ParseEditToAnchors(string ot)
+        {
+            ot = ot.ReplaceRegex(((RegularExpression)Script.Literal("/\\(\\(\\s*?(\"[^\"\\\\]*(?:\\\\[\\s\\S][^\"=\\\\]*)*\"|'[^'\\\\]*(?:\\\\[\\s\\S][^'\\\\]*)*'|[^=\"']+?)\\s*(?:=\\s*([\\s\\S]*?)\\s*\\)\\)|\\s*\\)\\))/gm")), new StringReplaceCallback(Anchor));
+            return ot;
+        }
+    }
+}
