@@ -18,7 +18,7 @@ namespace MinionsEdit.Classes
 {
   public sealed class PageMgrOpts
   {
-    public Pos pos = (Pos)(object)new Dictionary("Top", 0, "Left", 0);
+    public Pos pos = (Pos)(object)new Dictionary("top", 0, "left", 0);
   } // PageMgrOpts
 
   [IgnoreNamespace]
