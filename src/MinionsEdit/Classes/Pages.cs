@@ -82,19 +82,14 @@ namespace MinionsEdit.Classes
       {
         Keys.EscKey(e, CloseEv);
       });
-      // Key code 78 (N) adds a page and 13 (Enter) saves and closes, both scoped to .Pages.
-      Keys.DocKeyDown(".Pages", 78, true, NewPageEv);
-      Keys.DocKeyDown(".Pages", 13, true, SaveAndCloseEv);
-
       // A stored Top of zero means no saved position, so the panel is centred near the top and
       // that spot is saved.
       if (_opts.pos.Top == 0)
       {
         _outer.Plugin<Jewl>().Position(new Dictionary(
           "my", "top center",
-          "at", "top center",
+          "at", "center center-200",
           "of", Window.Self,
-          "offset", "0 -200",
           "collision", "fit fit"));
         ReadSavePos();
       }
@@ -349,8 +344,8 @@ namespace MinionsEdit.Classes
           // The shared page list is filled only when it is empty. An existing one is not replaced.
           if (ThemePages.Pages == null) ThemePages.Pages = pgs._pages;
 
-          // Done and + are added only after the load succeeds, so a failed load cannot save or add
-          // pages over the stored list.
+          // Done and + and their keys are added only after the load succeeds, so a failed load
+          // cannot save or add pages over the stored list.
           jQuery.FromHtml("<button class='done DeefBtn'/>").
             Attribute("title", "apply changes").
             Html("done").
@@ -362,6 +357,10 @@ namespace MinionsEdit.Classes
             Html("+").
             AppendTo(pgs._outer).
             Click(pgs.NewPageEv);
+
+          // Key code 78 (N) adds a page and 13 (Enter) saves and closes, both scoped to .Pages.
+          Keys.DocKeyDown(".Pages", 78, true, pgs.NewPageEv);
+          Keys.DocKeyDown(".Pages", 13, true, pgs.SaveAndCloseEv);
         }).
         Commit();
     } // Ev
