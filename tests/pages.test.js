@@ -38,11 +38,11 @@ test('add asks a title and saves a page that is not public; an empty title adds 
   await page.fill('.Ask input', '');
   await page.keyboard.press('Enter');
   await page.click('#PageManager .add');
-  await page.fill('.Ask input', 'My Page');
+  await page.keyboard.type('New Page');
   await page.keyboard.press('Enter');
   await until(() => t.names().length === 4);
-  assert.deepStrictEqual(t.read('pg/gigs/Pages').pages.My_Page, { Admin: false, Class: null, Face: 'My Page', Name: 'My_Page', Tests: null, Title: null, Visible: false });
-  assert.deepStrictEqual(await rows(page), ['Home', 'Admin', 'Face A', 'My Page']);
+  assert.deepStrictEqual(t.read('pg/gigs/Pages').pages.New_Page, { Admin: false, Class: null, Face: 'New Page', Name: 'New_Page', Tests: null, Title: null, Visible: false });
+  assert.deepStrictEqual(await rows(page), ['Home', 'Admin', 'Face A', 'New Page']);
 });
 
 test('dragging a row onto another moves it in front; onto home nothing changes', async () => {
