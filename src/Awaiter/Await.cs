@@ -47,9 +47,7 @@ namespace Awaiter
 
     public Await AddDl(Action<Await> fn)
     {
-      _steps.Add(fn);
-      _handles.Add(null);
-      return this;
+      return HandleDl(null, fn);
     }
 
     public Await AddDx(Action<Await> fn)
