@@ -18,6 +18,7 @@ function serve(data) {
   return http.createServer(async (req, res) => {
     const url = new URL(req.url, 'http://localhost'), q = url.searchParams, p = decodeURIComponent(url.pathname);
     const send = (code, body, headers) => { res.writeHead(code, headers); res.end(body); };
+    const ok = () => send(200, '{}', { 'Content-Type': 'application/json' });
     try {
       const body = await read(req);
       if (p === '/data/file.php' && req.method === 'POST') {
@@ -32,17 +33,17 @@ function serve(data) {
           for (const e of fs.existsSync(dir) ? fs.readdirSync(dir, { withFileTypes: true }) : [])
             if (e.isFile() || f.get('recursive') === 'true') fs.rmSync(path.join(dir, e.name), { recursive: true });
         } else return send(404, 'no such op');
-        return send(200, '{}', { 'Content-Type': 'application/json' });
+        return ok();
       }
       if (p === '/data/file.upload.php' && req.method === 'POST') {
         write(inData(q.get('file')), body);
-        return send(200, '{}', { 'Content-Type': 'application/json' });
+        return ok();
       }
       if (p === '/data/file.thumbnail.php') {
         const source = q.get('source'), image = await Jimp.read(/^https?:/.test(source) ? source : inData(source));
         fs.mkdirSync(path.dirname(inData(q.get('file'))), { recursive: true });
         await image.resize({ w: +q.get('width') }).write(inData(q.get('file')));
-        return send(200, '{}', { 'Content-Type': 'application/json' });
+        return ok();
       }
       if (p === '/@MasterVersion.txt')
         return send(200, '', { 'Last-Modified': fs.statSync(path.join(site, 'Scripts/ss.js')).mtime.toUTCString() });

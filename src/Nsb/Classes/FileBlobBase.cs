@@ -15,18 +15,18 @@ namespace Nsb.Classes
 
     public static void RetrieveBlobStringAw(Await awp, string partitionKey, string rowKey)
     {
-      Load(awp, Uri.Join(ThemeBase.AppUri, partitionKey, rowKey), "text");
+      Load(awp, partitionKey, rowKey, "text");
     }
 
     public static void RetrieveBlobAw(Await awp, string partitionKey, string rowKey)
     {
-      Load(awp, Uri.Join(ThemeBase.AppUri, partitionKey, rowKey), "json");
+      Load(awp, partitionKey, rowKey, "json");
     }
 
-    private static void Load(Await awp, string url, string dataType)
+    private static void Load(Await awp, string partitionKey, string rowKey, string dataType)
     {
       jQuery.Ajax((jQueryAjaxOptions)(object)new Dictionary(
-        "url", url,
+        "url", Uri.Join(ThemeBase.AppUri, partitionKey, rowKey),
         "dataType", dataType,
         "cache", false,
         "success", (Action<object>)delegate(object data)
