@@ -24,8 +24,8 @@ test('ParseEditToAnchors writes page, outside and method links, and escapes what
 test('ParseAnchorsToEdit turns the anchors back into markup', async () => {
   const page = await t.open();
   assert.strictEqual(await page.evaluate(() => ThemePages.parseAnchorsToEdit(ThemePages.parseEditToAnchors(
-    '((Home = home)) ((docs = www.example.org)) ((run = method: Pages.Ev))'))),
-  '(( Home = Home )) (( docs = http://www.example.org )) (( run = method:Pages.Ev ))');
+    '((Home = home)) ((docs = www.example.org)) ((run = method: Pages.Ev)) ((q = http://e.org/?a=1&b="<>))'))),
+  '(( Home = Home )) (( docs = http://www.example.org )) (( run = method:Pages.Ev )) (( q = http://e.org/?a=1&b="<> ))');
 });
 
 test('SmartUrl, UnSmartUrl, IsCurateUrl and LocalUrl; an unknown name triggers BadUrl', async () => {

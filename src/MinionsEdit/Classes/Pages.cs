@@ -440,8 +440,8 @@ namespace MinionsEdit.Classes
 
     public void CollectImagesEv(jQueryEvent e)
     {
-      // Images already under the media image path are skipped. Only other images have their data
-      // updated after the thumbnails are cleared.
+      // Images without a source or already under the media image path are skipped. Only other
+      // images have their data updated after the thumbnails are cleared.
       jQueryObject images = jQuery.Select("img");
       var awx = new Await();
       awx.AddAw(ImageManager.ClearThumbsAw);
@@ -449,7 +449,7 @@ namespace MinionsEdit.Classes
       {
         jQueryObject el = jQuery.FromElement(domEl);
         string src = el.GetAttribute("src");
-        if (src.IndexOf(ThemeBase.MediaImgUri + "/") == 0)  return true;
+        if (src == null || src.IndexOf(ThemeBase.MediaImgUri + "/") == 0)  return true;
         awx.AddAw(ImageManager.UpdateImageDataAw, src);
         return true;
       });

@@ -21,6 +21,12 @@ namespace Pages.Classes
             string nm = m2.ReplaceRegex(
                 (RegularExpression)Script.Literal("/([\\s\\S]*?=[\\s\\S]*?$)|([^=]*$)/"),
                 (StringReplaceCallback)Script.Literal("function(x,x1,x2){return x1?'\"'+jQuery.trim(x1)+'\"':jQuery.trim(x2);}"));
+            // The href holds the url as HrefAttr escaped it; it is unescaped so each round trip
+            // gives the same url.
+            m1 = m1.ReplaceRegex((RegularExpression)Script.Literal("/&quot;/g"), "\"")
+                .ReplaceRegex((RegularExpression)Script.Literal("/&lt;/g"), "<")
+                .ReplaceRegex((RegularExpression)Script.Literal("/&gt;/g"), ">")
+                .ReplaceRegex((RegularExpression)Script.Literal("/&amp;/g"), "&");
             m1 = UnClassAction(m1) ?? ThemePages.UnSmartUrl(m1);
             return "(( " + nm + (!String.IsNullOrEmpty(m1) ? " = " + m1 : "") + " ))";
         }
