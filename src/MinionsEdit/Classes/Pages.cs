@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Awaiter;
 using jQueryApi;
 using Minions.Classes;
@@ -129,8 +128,8 @@ namespace MinionsEdit.Classes
     private void Build()
     {
       var tbl = jQuery.FromHtml("<table/>").AppendTo(_pageList);
-      var tr = jQuery.FromHtml("<tbody/>").AppendTo(tbl);
-      jQuery.FromHtml("<tr/>").AppendTo(tr).
+      var tbody = jQuery.FromHtml("<tbody/>").AppendTo(tbl);
+      jQuery.FromHtml("<tr/>").AppendTo(tbody).
         Append(jQuery.FromHtml("<th class='page'/>").Html("page")).
         Append(jQuery.FromHtml("<th class='dragger'/>").Html("order")).
         Append(jQuery.FromHtml("<th class='visible'/>").Html("public")).
@@ -138,12 +137,12 @@ namespace MinionsEdit.Classes
 
       foreach (KeyValuePair<string, PageD> kvp in _pages.pages)
       {
-        jQueryObject row = jQuery.FromHtml("<tr/>").AppendTo(tr);
+        jQueryObject row = jQuery.FromHtml("<tr/>").AppendTo(tbody);
         string face = kvp.Value.Face ?? kvp.Value.Name;
         string nm = kvp.Value.Name ?? "page";
         // The default and admin pages cannot be dragged, hidden or deleted. Their public column
         // shows a fixed mark instead.
-        bool lock1 = nm == ThemePages.DefaultPageName || nm == ThemePages.AdminPageName;
+        bool locked = nm == ThemePages.DefaultPageName || nm == ThemePages.AdminPageName;
 
         jQueryObject a = jQuery.FromHtml("<a/>").
           Attribute("href", Uri.Path(Window.Location.Href).AddPair("page", nm)).
@@ -156,7 +155,7 @@ namespace MinionsEdit.Classes
 
         jQueryObject dragger = jQuery.FromHtml("<td class='dragger Center'/>").
           AppendTo(row);
-        if (!lock1)
+        if (!locked)
           dragger.
             Append(jQuery.FromHtml("<div style='cursor:pointer;font-size:100%' title='drag to reorder'>≣</div>")).
             Click(AdminClosure(kvp.Value));
@@ -168,13 +167,13 @@ namespace MinionsEdit.Classes
 
         jQueryObject showCell = jQuery.FromHtml("<td class='showpg'/>").
           AppendTo(row);
-        if (!lock1) showCell.Append(checker);
+        if (!locked) showCell.Append(checker);
         else if (nm == ThemePages.DefaultPageName)
           showCell.Append(string.Format("<span style='font-size:120%'>{0}</span>", "☑"));
         else showCell.Append(string.Format("<span style='font-size:120%'>{0}</span>", "☐"));
 
         jQueryObject del = jQuery.FromHtml("<td class='del Center'/>").AppendTo(row);
-        if (!lock1)
+        if (!locked)
         {
           del.Append(jQuery.FromHtml(
               "<div class='del' style='color:rgba(128,0,0,.65);cursor:pointer;' title='delete this page'/>").
@@ -395,7 +394,6 @@ namespace MinionsEdit.Classes
     private void NewPageEv(jQueryEvent e)
     {
       e.CancelEvent();
-      string newName;
       new Await().AddAw(new Ask().TextAw,
             new Dictionary("Msg", "Title for new page<br><font size='-1'>shown in links and tabs</font>")).
         AddAw(DomElement.RequireResultAw, DomElement.NotFailOrEmpty).
@@ -403,7 +401,7 @@ namespace MinionsEdit.Classes
         {
           // The entry key and Name come from the safe file name, while Face keeps the title as
           // typed. A title that maps to an existing name replaces that page.
-          newName = ((string)aw.Result).Trim();  
+          string newName = ((string)aw.Result).Trim();
           var safeName = Strings.SafeFileName(newName);
           _pages.pages[safeName] = new PageD
           {
