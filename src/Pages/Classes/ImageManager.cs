@@ -27,7 +27,7 @@ namespace Pages.Classes
 				.HandleDl("Blob Load Error", Await.FinishAw)
 				.AddDx(delegate(Await aw)
 				{
-					var imagesD = (Data) ((Dictionary) aw.Result ?? new Dictionary());
+					var imagesD = (Data) (aw.Result ?? new Dictionary());
 
 					foreach (var k in imagesD)
 					{
@@ -45,18 +45,18 @@ namespace Pages.Classes
 
 		public static void UpdateImageDataAw(Await awp, string url)
 		{
-			jQueryObject ix = null;
+			jQueryObject img = null;
 
 			new Await()
 				.AddDx(delegate(Await aw)
 				{
 					// Placed far off screen so the browser loads and lays it out without showing
 					// it.
-					ix = jQuery.FromHtml("<img style='position:absolute;top:-50000px;'/>")
+					img = jQuery.FromHtml("<img style='position:absolute;top:-50000px;'/>")
 						.Attribute("src", url)
 						.AppendTo(Document.Body);
 				})
-				.WaitDx(() => ix.GetHeight() > 0)
+				.WaitDx(() => img.GetHeight() > 0)
 				.AddAw(FileManager.UpdateFileAw, ThemeChain.ThemePages.ImagesPartitionKey, ThemeChain.ThemePages.ImagesRowKey, delegate(object imagesD, object[] imagesO)
 				{
 					imagesD = imagesD ?? new Dictionary();
@@ -85,12 +85,12 @@ namespace Pages.Classes
 						item.Thumb  = item.Thumb ?? CreateThumbnail(url);
 					}
 
-					item.Width  = ix.GetWidth();
-					item.Height = ix.GetHeight();
+					item.Width  = img.GetWidth();
+					item.Height = img.GetHeight();
 
 					images[local ?? url] = item;
 
-					ix.Remove();
+					img.Remove();
 				})
 				.Commit(awp);
 		}

@@ -43,11 +43,11 @@ namespace Qualeza.Classes
 				.AddDl(delegate(Await aw)
 				{
 					object data = aw.Result == null ? null : Json.Parse( (string) aw.Result);
-					object[] output;
 
 					// The output array starts out holding the parsed data, so a modifier that
 					// changes data in place may leave output[0] untouched.
-					fnModify(data, output = (object[]) (object) new List<object>(data));
+					object[] output = (object[]) (object) new List<object>(data);
+					fnModify(data, output);
 
 					string json = Rx.PrettyJson(output[0]);
 
