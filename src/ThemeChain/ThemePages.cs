@@ -36,7 +36,7 @@ namespace ThemeChain {
         public const string StreamBtnTitle = "Click to add this to your aliveness stream";
         public const string DeleteBtnTitle = "Delete";
         public const string AddNewItemBtnTitle = "Add a new item";
-        private static readonly bool ThemeQualezaInitialized = Helpers.StaticInheritClass(typeof(ThemePages).Name, typeof(ThemeBase).Name);
+        private static readonly bool ThemePagesInitialized = Helpers.StaticInheritClass(typeof(ThemePages).Name, typeof(ThemeBase).Name);
         // Internal variables
         public static PagesD Pages;
         public static readonly Dictionary DefaultPageCss =
@@ -227,9 +227,9 @@ namespace ThemeChain {
                 if (SafePageRx.Test(Uri.Ext(url)))
                     return url;
 
-                string mFace = Nsb.Classes.Strings.SafeFileName(url);
-                if (ThemePages.Pages.pages[mFace] != null)
-                    return Nsb.Classes.Uri.AddPair(ThemePages.MasterPage, "page", mFace);
+                string pageName = Nsb.Classes.Strings.SafeFileName(url);
+                if (ThemePages.Pages.pages[pageName] != null)
+                    return Nsb.Classes.Uri.AddPair(ThemePages.MasterPage, "page", pageName);
             }
             catch
             {

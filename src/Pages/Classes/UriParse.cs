@@ -15,27 +15,27 @@ namespace Pages.Classes
         static readonly RegularExpression UnClassActionRx = (RegularExpression)Script.Literal("/javascript:\\s*Master.DoMethod\\(['\"](\\w+\\.[\\w\\d]+)['\"]\\)/");
 
         [AlternateSignature]
-        extern static string Unanchor(string m);
-        static string Unanchor(string match, string m1, string m2)
+        extern static string Unanchor(string match);
+        static string Unanchor(string match, string href, string text)
         {
-            string nm = m2.ReplaceRegex(
+            string nm = text.ReplaceRegex(
                 (RegularExpression)Script.Literal("/([\\s\\S]*?=[\\s\\S]*?$)|([^=]*$)/"),
                 (StringReplaceCallback)Script.Literal("function(x,x1,x2){return x1?'\"'+jQuery.trim(x1)+'\"':jQuery.trim(x2);}"));
             // The href holds the url as HrefAttr escaped it; it is unescaped so each round trip
             // gives the same url.
-            m1 = m1.ReplaceRegex((RegularExpression)Script.Literal("/&quot;/g"), "\"")
+            href = href.ReplaceRegex((RegularExpression)Script.Literal("/&quot;/g"), "\"")
                 .ReplaceRegex((RegularExpression)Script.Literal("/&lt;/g"), "<")
                 .ReplaceRegex((RegularExpression)Script.Literal("/&gt;/g"), ">")
                 .ReplaceRegex((RegularExpression)Script.Literal("/&amp;/g"), "&");
-            m1 = UnClassAction(m1) ?? ThemePages.UnSmartUrl(m1);
-            return "(( " + nm + (!String.IsNullOrEmpty(m1) ? " = " + m1 : "") + " ))";
+            href = UnClassAction(href) ?? ThemePages.UnSmartUrl(href);
+            return "(( " + nm + (!String.IsNullOrEmpty(href) ? " = " + href : "") + " ))";
         }
-        public static string ParseAnchorsToEdit(string ot)
+        public static string ParseAnchorsToEdit(string txt)
         {
-            ot = ot.ReplaceRegex(
+            txt = txt.ReplaceRegex(
                 (RegularExpression)Script.Literal("/<a\\s+.*?href=\"([^\"]*)\"[^>]*?>(.*?)<\\/a>/gi"),
                 new StringReplaceCallback(Unanchor));
-            return ot;
+            return txt;
         }
         [AlternateSignature]
         extern static string Anchor(string match);
@@ -82,10 +82,10 @@ namespace Pages.Classes
                 return String.Format("method:{0}", match[1].Trim());
             return null;
         }
-        public static string ParseEditToAnchors(string ot)
+        public static string ParseEditToAnchors(string txt)
         {
-            ot = ot.ReplaceRegex(((RegularExpression)Script.Literal("/\\(\\(\\s*?(\"[^\"\\\\]*(?:\\\\[\\s\\S][^\"=\\\\]*)*\"|'[^'\\\\]*(?:\\\\[\\s\\S][^'\\\\]*)*'|[^=\"']+?)\\s*(?:=\\s*([\\s\\S]*?)\\s*\\)\\)|\\s*\\)\\))/gm")), new StringReplaceCallback(Anchor));
-            return ot;
+            txt = txt.ReplaceRegex(((RegularExpression)Script.Literal("/\\(\\(\\s*?(\"[^\"\\\\]*(?:\\\\[\\s\\S][^\"=\\\\]*)*\"|'[^'\\\\]*(?:\\\\[\\s\\S][^'\\\\]*)*'|[^=\"']+?)\\s*(?:=\\s*([\\s\\S]*?)\\s*\\)\\)|\\s*\\)\\))/gm")), new StringReplaceCallback(Anchor));
+            return txt;
         }
     }
 }
